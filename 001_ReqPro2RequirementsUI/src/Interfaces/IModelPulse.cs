@@ -1,0 +1,7 @@
+namespace ReqPro2RequirementsUI.Interfaces
+{
+    public interface IModelPulse
+    {
+        void Pulse();
+    }
+}

@@ -1,0 +1,7 @@
+namespace ReqPro2RequirementsUI.Interfaces
+{
+    internal interface ISaveState
+    {
+        void SaveState();
+    }
+}

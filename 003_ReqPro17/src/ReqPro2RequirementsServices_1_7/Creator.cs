@@ -1,0 +1,18 @@
+using ReqPro2RequirementsContracts;
+
+namespace ReqPro2RequirementsServices_1_7
+{
+    public class Creator
+    {
+        /// <summary>
+        /// Create the default service object
+        /// 
+        /// @return an instance of IServices
+        /// </summary>
+        public static IServices Create()
+        {
+            ReqPro2RequirementsServices.Service svc = new ReqPro2RequirementsServices.Service();
+            return svc;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace dotNETApiForJiraLib.Atlassian
+{
+    public class NotAuthenticated : Exception
+    {
+        public NotAuthenticated()
+        {
+        }
+    }
+}
