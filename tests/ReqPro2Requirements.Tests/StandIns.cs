@@ -1,0 +1,28 @@
+using System;
+using System.IO;
+using dotNETApiForJiraLib.Jira;
+using JiraStandIn;
+
+namespace ReqPro2Requirements.Tests
+{
+    /// <summary>
+    /// starts the stand-ins with their sample data
+    /// </summary>
+    internal static class StandIns
+    {
+        public const string JiraUser = "admin";
+        public const string JiraPassword = "secret";
+
+        public static JiraServer StartJira()
+        {
+            var server = new JiraServer(Path.Combine(AppContext.BaseDirectory, "sample.json"), JiraUser, JiraPassword);
+            server.Start(0);
+            return server;
+        }
+
+        public static Client JiraClient(JiraServer server, string password = JiraPassword)
+        {
+            return new Client(server.BaseUrl) { UserName = JiraUser, Password = password };
+        }
+    }
+}
