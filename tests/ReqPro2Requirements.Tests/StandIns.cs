@@ -10,6 +10,16 @@ namespace ReqPro2Requirements.Tests
     /// </summary>
     internal static class StandIns
     {
+        /// <summary>
+        /// the client and the services wait for answers on the thread pool's threads; a pool that
+        /// starts large spares every test the seconds the pool takes to grow
+        /// </summary>
+        [System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void GrowThreadPool()
+        {
+            System.Threading.ThreadPool.SetMinThreads(64, 64);
+        }
+
         public const string JiraUser = "admin";
         public const string JiraPassword = "secret";
 

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 
 namespace ReqPro1_7
 {
-    [TypeIdentifier]
     [DefaultMember("ClassName")]
     [Guid("779EC0A6-1546-4C36-A77C-5F80D13491D5")]
     [ComImport]

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 
 namespace ReqPro1_7
 {
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumElementTypes")]
     [Guid("11D614A2-4BF9-47CC-83FB-1D2112EF1A69")]
     public enum enumElementTypes
     {
@@ -14,7 +13,6 @@ namespace ReqPro1_7
         eElemType_Requirement = 8
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumOpenProjectOptions")]
     [Guid("BAAAD254-614C-4860-8186-E552B9768FD1")]
     public enum enumOpenProjectOptions
     {
@@ -24,7 +22,6 @@ namespace ReqPro1_7
         _eOpenProjOpt_ConnectString
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumPackageWeights")]
     [Guid("67658484-FB76-447A-9684-5491C2875B78")]
     public enum enumPackageWeights
     {
@@ -35,7 +32,6 @@ namespace ReqPro1_7
         ePackageWeight_Requirement = 8
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumProjectFlags")]
     [Guid("4214B5F3-F939-49FF-9450-A44F55593E7D")]
     public enum enumProjectFlags
     {
@@ -45,7 +41,6 @@ namespace ReqPro1_7
         eProjFlag_FallbackToReadOnly = 4
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumRelatedProjectOptions")]
     [Guid("A9A00DBC-8F29-4AA9-BA9D-7FD1C90EC389")]
     public enum enumRelatedProjectOptions
     {
@@ -55,7 +50,6 @@ namespace ReqPro1_7
         eRelatedProjOption_ConnectAsSpecified
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumRequirementFlags")]
     [Guid("8174A34F-3CA5-4C17-89C3-BFBD107C3E91")]
     public enum enumRequirementFlags
     {
@@ -64,7 +58,6 @@ namespace ReqPro1_7
         eReqFlag_RetainHierarchy = 2
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumRequirementLookups")]
     [Guid("4510555A-7EE5-4AFF-AB9F-1771680C3B38")]
     public enum enumRequirementLookups
     {
@@ -80,7 +73,6 @@ namespace ReqPro1_7
         eReqLookup_Name
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumRequirementsLookups")]
     [Guid("5E410D0D-DC7B-4CF9-BEF3-5764951AEA9B")]
     public enum enumRequirementsLookups
     {
@@ -101,7 +93,6 @@ namespace ReqPro1_7
         eReqsLookup_Name
     }
 
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_7.enumRequirementsWeights")]
     [Guid("DEADD2E6-9759-41A7-9E7C-157DE6860A9E")]
     public enum enumRequirementsWeights
     {
@@ -117,5 +108,10 @@ namespace ReqPro1_7
         eReqWeight_Heavy = 30,
         _eReqWeight_TraceRels_ModsOnly = 64,
         _eReqWeight_HierarchyRels_ModsOnly = 128
+    }
+
+    public enum enumAttributeLinkType
+    {
+        eAttrLink_OutTo
     }
 }

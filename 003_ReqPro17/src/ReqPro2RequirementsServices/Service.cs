@@ -227,18 +227,18 @@ namespace ReqPro2RequirementsServices
             var errors = new ConcurrentQueue<ReqPro2RequirementsContracts.FolderException>();
             return Task.Factory.StartNew<ConcurrentQueue<ReqPro2RequirementsContracts.FolderException>>(() =>
             {
+                var rootPackage = (ReqPro1_7.Package)((ReqPro1_7.Project)rqproject.Instance).GetRootPackage(true);
+                var treeRoot = new ReqPro2RequirementsContracts.Folder(null, project.Key);
+                imports.ForEach(m => { m.RootPackageName = rootPackage.Name; m.Package = rootPackage; m.Folder = treeRoot; });
                 Task.WaitAll(imports.GroupBy(m => m.RootPackageName).Select(
                                                                             m => Task.Factory.StartNew(() =>
                                                                             {
-                                                                                Parallel.ForEach(m,
-                                                                                                 (import) =>
-                                                                                                 {
-                                                                                                     CreateFolder(client, project,
-                                                                                                                    (ReqPro1_7.Project)rqproject.Instance,
-                                                                                                                    import.Package.ParentPackage,
-                                                                                                                    import.Folder,
-                                                                                                                    fields, tagField, tagDocField, imported, errors);
-                                                                                                 });
+                                                                                var import = m.First();
+                                                                                CreateFolder(client, project,
+                                                                                               (ReqPro1_7.Project)rqproject.Instance,
+                                                                                               (ReqPro1_7.Package)import.Package,
+                                                                                               import.Folder,
+                                                                                               fields, tagField, tagDocField, imported, errors);
                                                                             })).ToArray());
                 return errors;
             });
@@ -259,6 +259,9 @@ namespace ReqPro2RequirementsServices
                     var issueType = mapping.Where(m => m.ReqType.key == reqForCreate.ReqTypeKey).Select(m => m.IssueType).FirstOrDefault();
                     if (issueType != null)
                     {
+                        error = "Cannot retrieve name of requirement";
+                        summary = reqForCreate.Name;
+                        if (string.IsNullOrEmpty(summary)) summary = reqForCreate.Tag;
 
                         error = "Cannot retrieve parent identifier of requirement";
                         var req = XFDLDocument.Instance().RequirementParentNode(reqForCreate);
@@ -277,6 +280,15 @@ namespace ReqPro2RequirementsServices
                         createProps.Add(fields.FindField("summary").CreateValue(summary));
                         createProps.Add(fields.FindField("description").CreateValue(description));
                         createProps.Add(fieldTag.CreateValue(import.Info.Requirement.AsRequirement().Identifier));
+                        error = "Cannot retrieve attribute values of requirement";
+                        foreach (ReqPro1_7.AttrValue attrValue in reqForCreate.AttrValues)
+                        {
+                            var attrField = attrMapping.Where(m => m.Attr.Label == attrValue.Label).Select(m => m.Field).FirstOrDefault();
+                            if (attrField != null && !string.IsNullOrEmpty(attrValue.Text))
+                            {
+                                createProps.Add(attrField.CreateValue(attrValue.Text));
+                            }
+                        }
                         try
                         {
                             import.Issue = client.Create(createProps).Result;
@@ -412,8 +424,8 @@ namespace ReqPro2RequirementsServices
                                 {
                                     try
                                     {
-                                        client.CreateLink(new CreateLinkDataWithComment(linkTypeTrace, targetIssue.Key, import.Issue.Key,
-                                                                               string.Format("Traceability {0}", DateTime.Now.ToString())));
+                                        client.Create(new CreateIssueLink(linkTypeTrace, targetIssue.Key, import.Issue.Key,
+                                                                               string.Format("Traceability {0}", DateTime.Now.ToString()))).Wait();
                                     }
                                     catch
                                     {
@@ -428,9 +440,9 @@ namespace ReqPro2RequirementsServices
                                             {
                                                 try
                                                 {
-                                                    client.CreateLink(new CreateLinkDataWithComment(linkTypeChild,
+                                                    client.Create(new CreateIssueLink(linkTypeChild,
                                                                                                     parentIssue.Key, import.Issue.Key,
-                                                                                                    string.Format("Relations {0}", DateTime.Now.ToString())));
+                                                                                                    string.Format("Relations {0}", DateTime.Now.ToString()))).Wait();
                                                 }
                                                 catch
                                                 {
@@ -450,10 +462,11 @@ namespace ReqPro2RequirementsServices
                         }
 
                     }
+                    imported.Importing(import);
                 }
                 catch (Exception e)
                 {
-                    import.LinkError = e;
+                    import.LinkErrors.Add(new ReqPro2RequirementsContracts.LinkingException(import.Info.Tag, e));
                 }
             });
         }

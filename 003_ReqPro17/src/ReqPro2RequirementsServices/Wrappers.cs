@@ -6,9 +6,12 @@ namespace ReqPro2RequirementsServices {
         public CatalogItem(ReqPro1_7.CatalogItem item) : base(item){
 
         }
-        public override string get_Name()
+        public override string Name
         {
-            return ((ReqPro1_7.CatalogItem)Instance).Name;
+            get
+            {
+                return ((ReqPro1_7.CatalogItem)Instance).Name;
+            }
         }
         public override string FullPath
         {
@@ -85,6 +88,13 @@ namespace ReqPro2RequirementsServices {
     class Requirement : ReqPro2RequirementsContracts.Requirement {
         public Requirement(ReqPro1_7.Requirement req) : base(req) {
 
+        }
+        public override string Tag
+        {
+            get
+            {
+                return ((ReqPro1_7.Requirement)Instance).Tag;
+            }
         }
     }
     class Requirements : ReqPro2RequirementsContracts.Requirements {

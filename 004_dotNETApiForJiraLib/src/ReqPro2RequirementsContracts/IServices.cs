@@ -1,10 +1,7 @@
 using dotNETApiForJiraLib;
-using dotNETApiForJiraLib.Converters.JSON;
 using dotNETApiForJiraLib.Jira;
 using dotNETApiForJiraLib.Jira.Data;
-using dotNETApiForJiraLib.Jira.Services;
 using Newtonsoft.Json;
-using ReqPro2RequirementsContracts.Extensions;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
