@@ -1,6 +1,6 @@
 /*
  * Stand-in for the ReqPro COM application (see README.md). Managed classes that implement the
- * ReqPro1_7 interop interfaces over one in-memory model read from a small XML file: the personal
+ * ReqPro1_7 and the ReqPro1_6 interop interfaces over one in-memory model read from a small XML file: the personal
  * catalog, projects with their users, requirement types with attributes, requirements (tag, name,
  * text revisions, attribute values, traces, child requirements), document types, documents that
  * point at real files, and nested packages. It stands where Configuration's COM object stands.
@@ -16,7 +16,7 @@ using System.Xml.Linq;
 
 namespace ReqProStandIn
 {
-    public class ReqProApplication : ReqPro1_7.Application
+    public class ReqProApplication : ReqPro1_7.Application, ReqPro1_6.Application
     {
         private readonly XElement _root;
         private readonly string _directory;
@@ -32,8 +32,19 @@ namespace ReqProStandIn
             get { return new Items(_root.Element("catalog").Elements("entry").Select(e => new CatalogItem(e))); }
         }
 
+        ReqPro1_6.Catalog ReqPro1_6._Application.PersonalCatalog
+        {
+            get { return (Items)PersonalCatalog; }
+        }
+
         public ReqPro1_7.Project OpenProject(object vOpenProjOptionValue, ReqPro1_7.enumOpenProjectOptions eOpenProjOptionType, string sUID, string sPWD,
                                              ReqPro1_7.enumProjectFlags eFlags, ReqPro1_7.enumRelatedProjectOptions eRelatedProjOptionType)
+        {
+            return Open(vOpenProjOptionValue, sUID, sPWD);
+        }
+
+        public ReqPro1_6.Project OpenProject(object vOpenProjOptionValue, ReqPro1_6.enumOpenProjectOptions eOpenProjOptionType, string sUID, string sPWD,
+                                             ReqPro1_6.enumProjectFlags eFlags, ReqPro1_6.enumRelatedProjectOptions eRelatedProjOptionType)
         {
             return Open(vOpenProjOptionValue, sUID, sPWD);
         }
@@ -57,7 +68,9 @@ namespace ReqProStandIn
     /// the collections, enumerated as COM collections are
     /// </summary>
     internal class Items : ReqPro1_7.Catalog, ReqPro1_7.ReqTypes, ReqPro1_7.Attrs, ReqPro1_7.DocTypes,
-                           ReqPro1_7.Revisions, ReqPro1_7.AttrValues, ReqPro1_7.Relationships
+                           ReqPro1_7.Revisions, ReqPro1_7.AttrValues, ReqPro1_7.Relationships,
+                           ReqPro1_6.Catalog, ReqPro1_6.ReqTypes, ReqPro1_6.Attrs, ReqPro1_6.DocTypes,
+                           ReqPro1_6.Revisions, ReqPro1_6.AttrValues, ReqPro1_6.Relationships
     {
         private readonly List<object> _items;
 
@@ -72,7 +85,7 @@ namespace ReqProStandIn
         }
     }
 
-    internal class CatalogItem : ReqPro1_7.CatalogItem
+    internal class CatalogItem : ReqPro1_7.CatalogItem, ReqPro1_6.CatalogItem
     {
         private readonly XElement _e;
 
@@ -85,7 +98,7 @@ namespace ReqProStandIn
         public string FullPath { get { return (string)_e.Attribute("path"); } }
     }
 
-    internal class Project : ReqPro1_7.Project
+    internal class Project : ReqPro1_7.Project, ReqPro1_6.Project
     {
         private readonly XElement _e;
         private readonly string _directory;
@@ -108,6 +121,9 @@ namespace ReqProStandIn
         public ReqPro1_7.ReqTypes ReqTypes { get { return new Items(_e.Elements("reqtype").Select(Of)); } }
         public ReqPro1_7.DocTypes DocTypes { get { return new Items(_e.Elements("doctype").Select(Of)); } }
         public ReqPro1_7.Documents Documents { get { return new Cursor(_e.Descendants("document").Select(Of)); } }
+        ReqPro1_6.ReqTypes ReqPro1_6._Project.ReqTypes { get { return (Items)ReqTypes; } }
+        ReqPro1_6.DocTypes ReqPro1_6._Project.DocTypes { get { return (Items)DocTypes; } }
+        ReqPro1_6.Documents ReqPro1_6._Project.Documents { get { return (Cursor)Documents; } }
 
         public ReqPro1_7.Requirements GetRequirements(object vReqsLookupValue, ReqPro1_7.enumRequirementsLookups eReqsLookupType, ReqPro1_7.enumRequirementsWeights eWeight,
                                                       ReqPro1_7.enumRequirementFlags eFlags, int lPageSize, int lPages)
@@ -119,6 +135,13 @@ namespace ReqProStandIn
             return new Cursor(Requirements(vReqsLookupValue as string));
         }
 
+        public ReqPro1_6.Requirements GetRequirements(object vReqsLookupValue, ReqPro1_6.enumRequirementsLookups eReqsLookupType, ReqPro1_6.enumRequirementsWeights eWeight,
+                                                      ReqPro1_6.enumRequirementFlags eFlags, int lPageSize, int lPages)
+        {
+            return (Cursor)GetRequirements(vReqsLookupValue, (ReqPro1_7.enumRequirementsLookups)eReqsLookupType, (ReqPro1_7.enumRequirementsWeights)eWeight,
+                                           (ReqPro1_7.enumRequirementFlags)eFlags, lPageSize, lPages);
+        }
+
         public ReqPro1_7.Requirement GetRequirement(object vReqLookupValue, ReqPro1_7.enumRequirementLookups eReqLookupType, ReqPro1_7.enumRequirementsWeights eWeight,
                                                     ReqPro1_7.enumRequirementFlags eFlags)
         {
@@ -127,6 +150,23 @@ namespace ReqProStandIn
                 throw new ArgumentException("the stand-in looks a requirement up by its tag only", "eReqLookupType");
             }
             return (Requirement)FindRequirement(vReqLookupValue as string);
+        }
+
+        public ReqPro1_6.Requirement GetRequirement(object vReqLookupValue, ReqPro1_6.enumRequirementLookups eReqLookupType, ReqPro1_6.enumRequirementsWeights eWeight,
+                                                    ReqPro1_6.enumRequirementFlags eFlags)
+        {
+            return (Requirement)GetRequirement(vReqLookupValue, (ReqPro1_7.enumRequirementLookups)eReqLookupType, (ReqPro1_7.enumRequirementsWeights)eWeight,
+                                               (ReqPro1_7.enumRequirementFlags)eFlags);
+        }
+
+        ReqPro1_6.RootPackage ReqPro1_6._Project.GetRootPackage(bool bLoadAllPackages)
+        {
+            return (Package)GetRootPackage(bLoadAllPackages);
+        }
+
+        public ReqPro1_6.Package GetPackage(int lKey, ReqPro1_6.enumPackageWeights eWeight)
+        {
+            return (Package)GetPackage(lKey, (ReqPro1_7.enumPackageWeights)eWeight);
         }
 
         public ReqPro1_7.RootPackage GetRootPackage(bool bLoadAllPackages)
@@ -203,7 +243,7 @@ namespace ReqProStandIn
         }
     }
 
-    internal class ReqType : ReqPro1_7.ReqType
+    internal class ReqType : ReqPro1_7.ReqType, ReqPro1_6.ReqType
     {
         private readonly XElement _e;
 
@@ -216,9 +256,10 @@ namespace ReqProStandIn
         public string Name { get { return (string)_e.Attribute("name"); } }
         public string ReqPrefix { get { return (string)_e.Attribute("prefix"); } }
         public ReqPro1_7.Attrs Attrs { get { return new Items(_e.Elements("attr").Select(a => new Attr((string)a.Attribute("label")))); } }
+        ReqPro1_6.Attrs ReqPro1_6.ReqType.Attrs { get { return (Items)Attrs; } }
     }
 
-    internal class Attr : ReqPro1_7.Attr
+    internal class Attr : ReqPro1_7.Attr, ReqPro1_6.Attr
     {
         public Attr(string label)
         {
@@ -228,7 +269,7 @@ namespace ReqProStandIn
         public string Label { get; private set; }
     }
 
-    internal class DocType : ReqPro1_7.DocType
+    internal class DocType : ReqPro1_7.DocType, ReqPro1_6.DocType
     {
         private readonly XElement _e;
 
@@ -241,7 +282,7 @@ namespace ReqProStandIn
         public string Name { get { return (string)_e.Attribute("name"); } }
     }
 
-    internal class Document : ReqPro1_7.Document
+    internal class Document : ReqPro1_7.Document, ReqPro1_6.Document
     {
         private readonly XElement _e;
         private readonly string _path;
@@ -261,7 +302,7 @@ namespace ReqProStandIn
         public string FileExtension { get { return Path.GetExtension(_path).TrimStart('.'); } }
     }
 
-    internal class Requirement : ReqPro1_7.Requirement
+    internal class Requirement : ReqPro1_7.Requirement, ReqPro1_6.Requirement
     {
         private readonly XElement _e;
         private readonly Project _project;
@@ -279,12 +320,16 @@ namespace ReqProStandIn
         public ReqPro1_7.Revisions Revisions { get { return new Items(_e.Elements("revision").Select(r => new TextValue(null, r.Value))); } }
         public ReqPro1_7.AttrValues AttrValues { get { return new Items(_e.Elements("value").Select(v => new TextValue((string)v.Attribute("label"), v.Value))); } }
         public ReqPro1_7.Relationships TracesTo { get { return new Items(_e.Elements("trace").Select(t => new Trace(_project, (string)t.Attribute("to")))); } }
+        ReqPro1_6.Requirement ReqPro1_6.Requirement.Parent { get { return (Requirement)Parent; } }
+        ReqPro1_6.Revisions ReqPro1_6.Requirement.Revisions { get { return (Items)Revisions; } }
+        ReqPro1_6.AttrValues ReqPro1_6.Requirement.AttrValues { get { return (Items)AttrValues; } }
+        ReqPro1_6.Relationships ReqPro1_6.Requirement.TracesTo { get { return (Items)TracesTo; } }
     }
 
     /// <summary>
     /// a text revision, or an attribute value with its label
     /// </summary>
-    internal class TextValue : ReqPro1_7.Revision, ReqPro1_7.AttrValue
+    internal class TextValue : ReqPro1_7.Revision, ReqPro1_7.AttrValue, ReqPro1_6.Revision, ReqPro1_6.AttrValue
     {
         public TextValue(string label, string text)
         {
@@ -296,7 +341,7 @@ namespace ReqProStandIn
         public string Text { get; private set; }
     }
 
-    internal class Trace : ReqPro1_7.Relationship
+    internal class Trace : ReqPro1_7.Relationship, ReqPro1_6.Relationship
     {
         private readonly Project _project;
         private readonly string _tag;
@@ -311,9 +356,10 @@ namespace ReqProStandIn
         /// the requirement traced to; a trace to a requirement that is no longer in the project fails
         /// </summary>
         public ReqPro1_7.Requirement DestinationRequirement { get { return (Requirement)_project.FindRequirement(_tag); } }
+        ReqPro1_6.Requirement ReqPro1_6.Relationship.DestinationRequirement { get { return (Requirement)DestinationRequirement; } }
     }
 
-    internal class Package : ReqPro1_7.Package, ReqPro1_7.RootPackage
+    internal class Package : ReqPro1_7.Package, ReqPro1_7.RootPackage, ReqPro1_6.Package, ReqPro1_6.RootPackage
     {
         private readonly XElement _e;
         private readonly Project _project;
@@ -330,7 +376,14 @@ namespace ReqProStandIn
         public string Description { get { return (string)_e.Attribute("description"); } }
         public ReqPro1_7.Package ParentPackage { get { return (Package)_project.Of(_e.Parent.Name == "package" ? _e.Parent : null); } }
 
+        ReqPro1_6.Package ReqPro1_6.Package.ParentPackage { get { return (Package)ParentPackage; } }
+
         public void LoadElements(ReqPro1_7.enumElementTypes eElementTypes)
+        {
+            Load((int)eElementTypes);
+        }
+
+        public void LoadElements(ReqPro1_6.enumElementTypes eElementTypes)
         {
             Load((int)eElementTypes);
         }
@@ -369,7 +422,7 @@ namespace ReqProStandIn
     /// <summary>
     /// the requirements or the documents read, with a current one
     /// </summary>
-    internal class Cursor : ReqPro1_7.Requirements, ReqPro1_7.Documents
+    internal class Cursor : ReqPro1_7.Requirements, ReqPro1_7.Documents, ReqPro1_6.Requirements, ReqPro1_6.Documents
     {
         private readonly List<object> _items;
         private int _current;
@@ -383,6 +436,8 @@ namespace ReqProStandIn
         public bool IsEOF { get { return _current >= _items.Count; } }
         ReqPro1_7.Requirement ReqPro1_7.Requirements.ItemCurrent { get { return (Requirement)Current(); } }
         ReqPro1_7.Document ReqPro1_7.Documents.ItemCurrent { get { return (Document)Current(); } }
+        ReqPro1_6.Requirement ReqPro1_6.Requirements.ItemCurrent { get { return (Requirement)Current(); } }
+        ReqPro1_6.Document ReqPro1_6.Documents.ItemCurrent { get { return (Document)Current(); } }
 
         private object Current()
         {

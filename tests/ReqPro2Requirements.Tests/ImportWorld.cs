@@ -34,7 +34,9 @@ namespace ReqPro2Requirements.Tests
             Fields = Client.GetFieldsGlobal().Result;
             JiraProject = Client.GetIssueMeta(Fields, "REQ").Result;
             App = new Application(version, new ReqProApplication(sample ?? SamplePath));
-            Services = ReqPro2RequirementsServices_1_7.Creator.Create();
+            Services = version == Application.Version.ReqPro_1_7 ?
+                ReqPro2RequirementsServices_1_7.Creator.Create() :
+                ReqPro2RequirementsServices_1_6.Creator.Create();
         }
 
         public static string SamplePath

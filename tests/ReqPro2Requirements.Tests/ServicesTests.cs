@@ -16,6 +16,7 @@ namespace ReqPro2Requirements.Tests
             get
             {
                 yield return new object[] { Application.Version.ReqPro_1_7 };
+                yield return new object[] { Application.Version.ReqPro_1_6 };
             }
         }
 

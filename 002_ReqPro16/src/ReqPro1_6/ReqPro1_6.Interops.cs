@@ -8,7 +8,6 @@ namespace ReqPro1_6
     [ComImport()]
     [Guid("B8AA8BD8-52B1-46E5-8039-7118E68253CF")]
     [DefaultMember("ClassName")]
-    [TypeIdentifier()]
     public interface _Project
     {
 
@@ -71,7 +70,6 @@ namespace ReqPro1_6
     [ComImport()]
     [Guid("4D024411-F464-43A9-B833-CAE6CA4647EF")]
     [DefaultMember("ClassName")]
-    [TypeIdentifier()]
     public interface _Application
     {
 
@@ -87,8 +85,132 @@ namespace ReqPro1_6
             get;
         }
     }
+    [ComImport()]
+    [Guid("4D024411-F464-43A9-B833-CAE6CA4647EF")]
+    public interface Application : _Application
+    {
+    }
+    [ComImport()]
+    [Guid("B8AA8BD8-52B1-46E5-8039-7118E68253CF")]
+    public interface Project : _Project
+    {
+    }
+
+    // the interfaces below are declared from what the services call; the type library's own
+    // identities of these interfaces are not known here
+    public interface Catalog : System.Collections.IEnumerable
+    {
+    }
+    public interface CatalogItem
+    {
+        String Name { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String FullPath { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+    public interface ReqTypes : System.Collections.IEnumerable
+    {
+    }
+    public interface ReqType
+    {
+        Int32 key { get; }
+        String Name { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String ReqPrefix { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        Attrs Attrs { [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+    public interface Attrs : System.Collections.IEnumerable
+    {
+    }
+    public interface Attr
+    {
+        String Label { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+    public interface DocTypes : System.Collections.IEnumerable
+    {
+    }
+    public interface DocType
+    {
+        Int32 key { get; }
+        String Name { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+    public interface Documents
+    {
+        Boolean IsEOF { get; }
+        Document ItemCurrent { [return: MarshalAs(UnmanagedType.Interface)] get; }
+        void MoveNext();
+    }
+    public interface Document
+    {
+        String GUID { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String Name { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String Description { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        Int32 DocTypeKey { get; }
+        String FileDirectory { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String Filename { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String FileExtension { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+    public interface Requirements
+    {
+        Int32 Count { get; }
+        Requirement ItemCurrent { [return: MarshalAs(UnmanagedType.Interface)] get; }
+        void MoveNext();
+    }
+    public interface Requirement
+    {
+        String Tag { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String Name { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        Int32 ReqTypeKey { get; }
+        // the requirement above in the hierarchy, null for a root requirement
+        Requirement Parent { [return: MarshalAs(UnmanagedType.Interface)] get; }
+        // the revisions of the requirement's text, the original first
+        Revisions Revisions { [return: MarshalAs(UnmanagedType.Interface)] get; }
+        AttrValues AttrValues { [return: MarshalAs(UnmanagedType.Interface)] get; }
+        // the traces from this requirement to others
+        Relationships TracesTo { [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+    public interface Revisions : System.Collections.IEnumerable
+    {
+    }
+    public interface Revision
+    {
+        String Text { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+    public interface AttrValues : System.Collections.IEnumerable
+    {
+    }
+    public interface AttrValue
+    {
+        String Label { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String Text { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+    public interface Relationships : System.Collections.IEnumerable
+    {
+    }
+    public interface Relationship
+    {
+        Requirement DestinationRequirement { [return: MarshalAs(UnmanagedType.Interface)] get; }
+    }
+    public interface RootPackage
+    {
+        String Name { [return: MarshalAs(UnmanagedType.BStr)] get; }
+    }
+    public interface Package
+    {
+        String Name { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        String Description { [return: MarshalAs(UnmanagedType.BStr)] get; }
+        // the package above, the root package for a package at the top
+        Package ParentPackage { [return: MarshalAs(UnmanagedType.Interface)] get; }
+        // loads the package's own elements of the given types for MoveFirst, IsEOF, GetCurrentElement and MoveNext
+        void LoadElements([In()] enumElementTypes eElementTypes);
+        void MoveFirst();
+        Boolean IsEOF { get; }
+        [return: MarshalAs(UnmanagedType.IDispatch)]
+        Object GetCurrentElement();
+        void MoveNext();
+    }
+    public enum enumAttributeLinkType
+    {
+        eAttrLink_OutTo
+    }
     [Guid("A9A00DBC-8F29-4AA9-BA9D-7FD1C90EC389")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumRelatedProjectOptions")]
     public enum enumRelatedProjectOptions
     {
         eRelatedProjOption_Empty,
@@ -97,7 +219,6 @@ namespace ReqPro1_6
         eRelatedProjOption_ConnectAsSpecified
     }
     [Guid("BAAAD254-614C-4860-8186-E552B9768FD1")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumOpenProjectOptions")]
     public enum enumOpenProjectOptions
     {
         eOpenProjOpt_Empty,
@@ -106,7 +227,6 @@ namespace ReqPro1_6
         _eOpenProjOpt_ConnectString
     }
     [Guid("11D614A2-4BF9-47CC-83FB-1D2112EF1A69")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumElementTypes")]
     public enum enumElementTypes
     {
         eElemType_Empty = 0,
@@ -116,7 +236,6 @@ namespace ReqPro1_6
         eElemType_Requirement = 8
     }
     [Guid("4214B5F3-F939-49FF-9450-A44F55593E7D")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumProjectFlags")]
     public enum enumProjectFlags
     {
         eProjFlag_Normal,
@@ -125,7 +244,6 @@ namespace ReqPro1_6
         eProjFlag_FallbackToReadOnly = 4
     }
     [Guid("4510555A-7EE5-4AFF-AB9F-1771680C3B38")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumRequirementLookups")]
     public enum enumRequirementLookups
     {
         eReqLookup_Empty,
@@ -140,7 +258,6 @@ namespace ReqPro1_6
         eReqLookup_Name
     }
     [Guid("5E410D0D-DC7B-4CF9-BEF3-5764951AEA9B")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumRequirementsLookups")]
     public enum enumRequirementsLookups
     {
         eReqsLookup_Empty,
@@ -160,7 +277,6 @@ namespace ReqPro1_6
         eReqsLookup_Name
     }
     [Guid("8174A34F-3CA5-4C17-89C3-BFBD107C3E91")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumRequirementFlags")]
     public enum enumRequirementFlags
     {
         eReqFlag_Empty,
@@ -168,7 +284,6 @@ namespace ReqPro1_6
         eReqFlag_RetainHierarchy
     }
     [Guid("67658484-FB76-447A-9684-5491C2875B78")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumPackageWeights")]
     public enum enumPackageWeights
     {
         ePackageWeight_Empty = 0,
@@ -178,7 +293,6 @@ namespace ReqPro1_6
         ePackageWeight_Requirement = 8
     }
     [Guid("DEADD2E6-9759-41A7-9E7C-157DE6860A9E")]
-    [TypeIdentifier("A4C93374-B3C3-4EEF-8599-0CE6FFD01762", "ReqPro1_6.enumRequirementsWeights")]
     public enum enumRequirementsWeights
     {
         eReqWeight_Empty = 0,

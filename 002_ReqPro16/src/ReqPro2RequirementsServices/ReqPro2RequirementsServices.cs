@@ -46,6 +46,8 @@ namespace ReqPro2RequirementsServices
     class Requirement : ReqPro2RequirementsContracts.Requirement
     {
         public Requirement(ReqPro1_6.Requirement req) : base(req) { }
+
+        public override string Tag { get { return ((ReqPro1_6.Requirement)Instance).Tag; } }
     }
 
 
