@@ -76,8 +76,8 @@ namespace ReqPro2RequirementsUI.Model
             this.reqTypesToIssueList = new List<ReqProTypeToIssueType>();
             this.reqAttrToFieldList = new List<ReqAttrToField>();
             this.docTypesToIssueList = new List<DocTypeToIssueType>();
-            this.reqTypeList = new List<ReqType>();
-            this.docTypeList = new List<DocType>();
+            this.reqTypeList = new List<ReqPro2RequirementsContracts.ReqType>();
+            this.docTypeList = new List<ReqPro2RequirementsContracts.DocType>();
             this.errorList = new List<ReportError>();
             this.client = null;
             this.gobalFields = null;
@@ -275,8 +275,8 @@ namespace ReqPro2RequirementsUI.Model
 
         #region reqpro requirement types
         public bool ReqTypesLoaded { get; set; }
-        List<ReqType> reqTypeList;
-        public List<ReqType> ReqTypeList
+        List<ReqPro2RequirementsContracts.ReqType> reqTypeList;
+        public List<ReqPro2RequirementsContracts.ReqType> ReqTypeList
         {
             get
             {
@@ -315,8 +315,8 @@ namespace ReqPro2RequirementsUI.Model
         }
 
         public bool DocTypesLoaded { get; set; }
-        List<DocType> docTypeList;
-        public List<DocType> DocTypeList
+        List<ReqPro2RequirementsContracts.DocType> docTypeList;
+        public List<ReqPro2RequirementsContracts.DocType> DocTypeList
         {
             get
             {
@@ -402,8 +402,8 @@ namespace ReqPro2RequirementsUI.Model
                 gobalFields = value;
             }
         }
-        Field selectedField;
-        public Field SelectedField
+        dotNETApiForJiraLib.Jira.Data.Field selectedField;
+        public dotNETApiForJiraLib.Jira.Data.Field SelectedField
         {
             get
             {
@@ -418,8 +418,8 @@ namespace ReqPro2RequirementsUI.Model
                 }
             }
         }
-        Field selectedDocument;
-        public Field SelectedDocument
+        dotNETApiForJiraLib.Jira.Data.Field selectedDocument;
+        public dotNETApiForJiraLib.Jira.Data.Field SelectedDocument
         {
             get
             {

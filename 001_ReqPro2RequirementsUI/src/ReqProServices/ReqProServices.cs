@@ -19,11 +19,11 @@ namespace ReqPro2RequirementsUI.ReqProServices
             {
                 if(_theServices == null || app == null)
                 {
-                    if (app.Ver == Application.Version.V1_6)
+                    if (app.Ver == Application.Version.ReqPro_1_6)
                     {
                         _theServices = ReqPro2RequirementsServices_1_6.Creator.Create();
                     }
-                    if (app.Ver == Application.Version.V1_7)
+                    if (app.Ver == Application.Version.ReqPro_1_7)
                     {
                         _theServices = ReqPro2RequirementsServices_1_7.Creator.Create();
                     }

@@ -1,4 +1,4 @@
-using ReqPro2RequirementsUI.Model.Configuration;
+using static ReqPro2RequirementsUI.Model.Configuration;
 using System.Threading.Tasks;
 using System.Xml;
 

@@ -2,8 +2,6 @@ using System.Windows;
 using System.Windows.Controls;
 using ReqPro2RequirementsUI.Model;
 using ReqPro2RequirementsUI.ViewModel;
-using ReqPro2Lib.ReqPro.Data;
-using ReqPro2Lib.ReqPro;
 using ReqPro2RequirementsContracts;
 using ReqPro2RequirementsUI.Interfaces;
 

@@ -14,6 +14,7 @@ using System.Windows.Input;
 using System.Collections.ObjectModel;
 using IssueType = ReqPro2RequirementsUI.Model.IssueType;
 using DocType = ReqPro2RequirementsContracts.DocType;
+using Project = dotNETApiForJiraLib.Jira.Data.Project;
 
 
 namespace ReqPro2RequirementsUI.ViewModel

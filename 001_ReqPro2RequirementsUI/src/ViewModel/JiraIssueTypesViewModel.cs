@@ -11,6 +11,7 @@ using System.Collections.ObjectModel;
 using System.Linq;
 using System.Threading.Tasks;
 using IssueType = ReqPro2RequirementsUI.Model.IssueType;
+using Project = dotNETApiForJiraLib.Jira.Data.Project;
 using ReqType = ReqPro2RequirementsContracts.ReqType;
 
 namespace ReqPro2RequirementsUI.ViewModel

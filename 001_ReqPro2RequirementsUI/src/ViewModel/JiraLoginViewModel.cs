@@ -205,7 +205,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                 try
                 {
                     // Try to access a JIRA REST endpoint to see if Reqs4JIRA is installed
-                    client.GenericForString(Client.Method.GET, "rest/com.zalnezo.jira.plugins.requirements/1.0/version").Wait();
+                    client.GenericForString(Client.Method.GET, "rest/com.easesolutions.jira.plugins.requirements/1.0/version").Wait();
                 }
                 catch{                    
                     throw new ApplicationException("The JIRA instance has no Requirements Management for JIRA plugin installed.");

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 using System.Threading.Tasks;
 using System.Windows;
 using ReqPro2RequirementsContracts;
-using ReqPro2RequirementsUI.EventHandling;
 using ReqPro2RequirementsUI.Model;
-using ReqPro2RequirementsUI.MVVM;
 using ReqPro2RequirementsUI.Interfaces;
 using ReqPro2RequirementsUI.ReqProServices;
 using ReqPro2RequirementsUI.Services;
@@ -13,6 +11,8 @@ using dotNETApiForJiraLib.Jira.Data;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Field = ReqPro2RequirementsUI.Model.Field;
+using IssueType = dotNETApiForJiraLib.Jira.Data.IssueType;
+using ReqType = ReqPro2RequirementsContracts.ReqType;
 
 namespace ReqPro2RequirementsUI.ViewModel
 {

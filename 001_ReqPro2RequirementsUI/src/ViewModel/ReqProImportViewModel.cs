@@ -1,6 +1,4 @@
 using dotNETApiForJiraLib.Jira.Data;
-using ReqPro2Lib.ReqPro;
-using ReqPro2Lib.ReqPro.Data;
 using ReqPro2RequirementsContracts;
 using ReqPro2RequirementsUI.Command;
 using ReqPro2RequirementsUI.Interfaces;
@@ -11,6 +9,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading.Tasks;
+using ReqType = ReqPro2RequirementsContracts.ReqType;
 
 namespace ReqPro2RequirementsUI.ViewModel
 {
