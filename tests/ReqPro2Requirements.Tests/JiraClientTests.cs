@@ -183,7 +183,8 @@ namespace ReqPro2Requirements.Tests
         [Fact]
         public void MapsFailures()
         {
-            using (var jira = StandIns.StartJira())
+            var jira = StandIns.StartJira();
+            using (jira)
             {
                 var denied = Cause(() => StandIns.JiraClient(jira, "wrong").GetServerInfo().Wait());
                 Assert.IsType<NotAuthenticated>(denied);
@@ -198,7 +199,7 @@ namespace ReqPro2Requirements.Tests
                 var missing = Assert.IsType<FailedWithErrorMessages>(Cause(() => client.GetProjectDetail("NONE").Wait()));
                 Assert.Contains("No project could be found with key 'NONE'.", missing.Messages);
             }
-            var down = new Client(new Uri("http://127.0.0.1:1/")) { UserName = "admin", Password = "secret" };
+            var down = StandIns.JiraClient(jira);
             Assert.IsType<InfrastructureFailed>(Cause(() => down.GetServerInfo().Wait()));
         }
     }
