@@ -14,6 +14,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading.Tasks;
 using System.Web;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace JiraStandIn
@@ -306,7 +307,7 @@ namespace JiraStandIn
         {
             try
             {
-                return JObject.Parse(Encoding.UTF8.GetString(body));
+                return JsonConvert.DeserializeObject<JObject>(Encoding.UTF8.GetString(body), new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             }
             catch (Exception)
             {

@@ -99,10 +99,11 @@ namespace ReqPro2Requirements.Tests
             return model;
         }
 
-        public JiraIssueTypesViewModel MapRequirementTypes()
+        public JiraIssueTypesViewModel MapRequirementTypes(Action<JiraIssueTypesViewModel> choose = null)
         {
             var model = new JiraIssueTypesViewModel(Config);
             Settle(model, () => model.CurrentState != JiraIssueTypesViewModel.State.Connecting);
+            (choose ?? (m => { }))(model);
             model.Save();
             return model;
         }
@@ -144,7 +145,7 @@ namespace ReqPro2Requirements.Tests
         /// <summary>
         /// the steps before the import, from the sample settings
         /// </summary>
-        public void PrepareImport(Action<ReqProAttributeMappingViewModel> chooseAttributes = null)
+        public void PrepareImport(Action<ReqProAttributeMappingViewModel> chooseAttributes = null, Action<JiraIssueTypesViewModel> chooseTypes = null)
         {
             LoadSettings(Path.Combine(AppContext.BaseDirectory, "settings.xml"));
             LogIn();
@@ -152,7 +153,7 @@ namespace ReqPro2Requirements.Tests
             CheckJiraProject();
             PickReqProProject();
             OpenReqProProject();
-            MapRequirementTypes();
+            MapRequirementTypes(chooseTypes);
             MapDocumentTypes();
             PickLinkTypes();
             PickTagFields();

@@ -47,7 +47,7 @@ namespace ReqPro2Requirements.Tests
             {
                 Assert.Equal("Invalid URL format", run.LogIn("not a url").Error);
                 var refused = run.LogIn(password: "wrong");
-                Assert.Contains("Not authenticated", refused.Error);
+                Assert.Equal("Not authenticated", refused.Error);
                 Assert.False(refused.CanNext());
 
                 var model = run.LogIn();
@@ -254,6 +254,26 @@ namespace ReqPro2Requirements.Tests
         }
 
         [Fact]
+        public void ImportsOnlyTheMappedRequirementTypes()
+        {
+            using (var run = new WizardRun())
+            {
+                run.PrepareImport(chooseTypes: model =>
+                {
+                    var features = model.ReqTypeList.Single(m => m.Name == "Feature");
+                    features.SelectedIssueType = features.IssueTypes.Single(t => t.TypeName == "");
+                });
+                Assert.Equal(new[] { "Feature:", "Software Requirement:Requirement" },
+                             run.Config.ReqTypesToIssueList.Select(m => m.ReqType.Name + ":" + m.IssueType?.Name));
+                run.Import();
+
+                var tags = run.Jira.Issues.Select(i => (string)i.Fields["customfield_10000"]).Where(t => t != null);
+                Assert.Equal(new[] { "SR1", "SR1.1", "SR2" }, tags.OrderBy(t => t));
+                Assert.Empty(run.Config.ErrorList);
+            }
+        }
+
+        [Fact]
         public void CancelsTheImport()
         {
             using (var run = new WizardRun())
@@ -294,7 +314,8 @@ namespace ReqPro2Requirements.Tests
                 var error = report.ReportList.Single();
                 Assert.Equal("Requirement Creation", error.Type);
                 Assert.Equal("FEAT1", error.What);
-                Assert.Contains("Legacy Note : Field 'customfield_10005' cannot be set", error.Error);
+                const string refused = "Legacy Note : Field 'customfield_10005' cannot be set. It is not on the appropriate screen, or unknown.";
+                Assert.Equal(refused, error.Error);
 
                 var file = Path.Combine(Directory.CreateTempSubdirectory("report").FullName, "report.csv");
                 report.FileName = file;
@@ -303,7 +324,7 @@ namespace ReqPro2Requirements.Tests
                 Assert.Equal("Report saved", report.Success);
                 var lines = File.ReadAllLines(file);
                 Assert.Equal("\"Type\";\"Entity\";\"Error\"", lines[0]);
-                Assert.StartsWith("\"Requirement Creation\";\"FEAT1\";\"", lines[1]);
+                Assert.Equal("\"Requirement Creation\";\"FEAT1\";\"" + refused + "\"", lines[1]);
             }
         }
     }

@@ -9,7 +9,7 @@ namespace ReqPro2RequirementsUI.Services
     public class ExceptionService
     {
         private static AggregateException _template =
-            new AggregateException(new Exception[] { new ApplicationException("x") });
+            new AggregateException();
 
         public static string ExtractString(Exception exIn, FieldsGlobal fieldsGlobal = null)
         {
@@ -17,7 +17,7 @@ namespace ReqPro2RequirementsUI.Services
             var ex = exIn as AggregateException;
             if (ex != null)
             {
-                if (ex.Message != _template.Message)
+                if (!ex.Message.StartsWith(_template.Message))
                 {
                     sb.Append(ex.Message);
                 }

@@ -14,10 +14,6 @@ namespace ReqPro2RequirementsContracts
             {
                 throw new ArgumentException("reqType");
             }
-            if (issueType == null)
-            {
-                throw new ArgumentException("issueType");
-            }
             ReqType = reqType;
             IssueType = issueType;
         }
@@ -37,10 +33,6 @@ namespace ReqPro2RequirementsContracts
             if (docType == null)
             {
                 throw new ArgumentException("docType");
-            }
-            if (issueType == null)
-            {
-                throw new ArgumentException("issueType");
             }
             DocType = docType;
             IssueType = issueType;
