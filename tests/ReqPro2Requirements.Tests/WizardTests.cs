@@ -155,10 +155,12 @@ namespace ReqPro2Requirements.Tests
                 {
                     var useCases = model.DocTypeList.Single(m => m.Name == "Use Case Specification");
                     Assert.Null(useCases.SelectedIssueType);
-                    useCases.SelectedIssueType = useCases.IssueTypes.Single(t => t.TypeName == "Bug");
+                    useCases.SelectedIssueType = useCases.IssueTypes.Single(t => t.TypeName == "");
+                    var vision = model.DocTypeList.Single(m => m.Name == "Vision");
+                    vision.SelectedIssueType = vision.IssueTypes.Single(t => t.TypeName == "Bug");
                 });
-                Assert.Equal(new[] { "Use Case Specification:Bug", "Vision:Specification" },
-                             run.Config.DocTypesToIssueList.Select(m => m.DocType.Name + ":" + m.IssueType.Name));
+                Assert.Equal(new[] { "Use Case Specification:", "Vision:Bug" },
+                             run.Config.DocTypesToIssueList.Select(m => m.DocType.Name + ":" + m.IssueType?.Name));
                 Assert.Equal(2, run.Config.PredefinedValues.doctypes.Count);
             }
         }
