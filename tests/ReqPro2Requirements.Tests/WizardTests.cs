@@ -101,6 +101,11 @@ namespace ReqPro2Requirements.Tests
                 Assert.Equal(new[] { "", "Library System", "Parking Garage" }, model.ProjectList.Select(p => p.Name));
                 Assert.Equal(@"C:\ReqPro\Library\Library System.rqs", run.Config.SelectedReqProItem.FullPath);
                 Assert.True(model.CanNext());
+
+                // a ReqPro of the other version, found later, is read by that version's services
+                var reqPro16 = new ReqPro2RequirementsContracts.Application(ReqPro2RequirementsContracts.Application.Version.ReqPro_1_6, new ReqProStandIn.ReqProApplication(ImportWorld.SamplePath));
+                var item = ReqProServices.GetCatalogItem(reqPro16).Result.First();
+                Assert.Same(typeof(ReqPro2RequirementsServices_1_6.Creator).Assembly, item.GetType().Assembly);
             }
         }
 

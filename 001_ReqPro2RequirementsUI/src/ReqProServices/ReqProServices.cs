@@ -12,13 +12,15 @@ namespace ReqPro2RequirementsUI.ReqProServices
     {
         private static object _theServiceLock = new object();
         private static IServices _theServices = null;
+        private static Application.Version _theServicesVersion;
         
         private static IServices GetServices(Application app)
         {
             lock(_theServiceLock)
             {
-                if(_theServices == null || app == null)
+                if(_theServices == null || app == null || app.Ver != _theServicesVersion)
                 {
+                    _theServicesVersion = app.Ver;
                     if (app.Ver == Application.Version.ReqPro_1_6)
                     {
                         _theServices = ReqPro2RequirementsServices_1_6.Creator.Create();

@@ -104,13 +104,14 @@ namespace ReqPro2RequirementsUI.View
 
         /// <summary>
         /// After the base handlers run, Cancel is forced back to false so the window always closes,
-        /// and the window is removed from the application's pulse targets.
+        /// and the window and the current page's view model are removed from the application's pulse targets.
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
             base.OnClosing(e);
             e.Cancel = false;
             MyApp.RemovePulse(this);
+            MyApp.RemovePulse(_currentPulse);
         }
 
         bool CanExecuteBack(object obj)

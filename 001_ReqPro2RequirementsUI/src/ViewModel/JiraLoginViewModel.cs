@@ -72,6 +72,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                 OnPropertyChanged("UrlLogin");
                 this.CurrentState = State.Input;
                 CurrentConf.JiraConnectValid = false;
+                _taskLogin = null;
             }
         }
         public string UserName
@@ -87,6 +88,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                 OnPropertyChanged("UserName");
                 this.CurrentState = State.Input;
                 CurrentConf.JiraConnectValid = false;
+                _taskLogin = null;
             }
         }
 
@@ -103,6 +105,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                 OnPropertyChanged("Password");
                 this.CurrentState = State.Input;
                 CurrentConf.JiraConnectValid = false;
+                _taskLogin = null;
             }
         }
         public ICommand NewLoginCommand

@@ -137,6 +137,7 @@ namespace ReqPro2RequirementsUI.ViewModel
             // Call a method to save.
             Error = String.Empty;
             Information = String.Empty;
+            Success = String.Empty;
             CurrentState = State.Saving;
             _taskSaving = ReportSavingService.Save(FileName, ReportList);
         }

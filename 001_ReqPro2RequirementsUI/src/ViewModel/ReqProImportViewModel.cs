@@ -478,7 +478,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                         _taskCreateIssues = null;
                         CurrentState = State.CreatingDocs;
                     }
-                    else
+                    // what is queued is counted also when the task has just completed
                     {
                         while (true)
                         {
@@ -502,7 +502,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                         _taskCreateDocs = null;
                         CurrentState = State.CreatingLinks;
                     }
-                    else
+                    // what is queued is counted also when the task has just completed
                     {
                         while (true)
                         {
@@ -527,7 +527,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                         _taskLinkIssues = null;
                         CurrentState = State.CreatingFolders;
                     }
-                    else
+                    // what is queued is counted also when the task has just completed
                     {
                         while (true)
                         {
