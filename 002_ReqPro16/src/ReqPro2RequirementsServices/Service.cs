@@ -452,7 +452,7 @@ namespace ReqPro2RequirementsServices
                                         }
                                         catch (Exception e)
                                         {
-
+                                            import.LinkErrors.Add(new ReqPro2RequirementsContracts.LinkingException(import.Info.Tag, e));
                                         }
 
                                     }
@@ -587,9 +587,9 @@ namespace ReqPro2RequirementsServices
 
                 result = resultSearch.Issues.Where(iss => iss is Issue).FirstOrDefault();
             }
-            catch
+            catch (Exception e)
             {
-                //no search result
+                throw new AggregateException(string.Format("Cannot search issue with tag {0}", tag), e);
             }
             return result;
         }
