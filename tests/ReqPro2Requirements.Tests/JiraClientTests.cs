@@ -125,6 +125,7 @@ namespace ReqPro2Requirements.Tests
                 update.Add(fields.FindField("summary").CreateValue("Borrow two books"));
                 client.Update(update, created.Key).Wait();
                 Assert.Equal("Borrow two books", (string)jira.Issues.Single().Fields["summary"]);
+                Assert.IsType<FailedWithErrorMessages>(Cause(() => client.Update(update, "REQ-99").Wait()));
 
                 var content = Encoding.UTF8.GetBytes("vision of the library");
                 client.UploadAttachmemt(created.Key, new MemoryStream(content), "text/plain", "vision.txt").Wait();
@@ -132,6 +133,7 @@ namespace ReqPro2Requirements.Tests
                 Assert.Equal("vision.txt", attachment.FileName);
                 Assert.Equal("text/plain", attachment.MimeType);
                 Assert.Equal(content, attachment.Content);
+                Assert.IsType<FailedWithErrorMessages>(Cause(() => client.UploadAttachmemt("REQ-99", new MemoryStream(content), "text/plain", "vision.txt").Wait()));
             }
         }
 
@@ -149,12 +151,14 @@ namespace ReqPro2Requirements.Tests
                 client.Create(new CreateIssueLink(trace, to.Key, from.Key, "traced")).Wait();
                 var link = jira.Links.Single();
                 Assert.Equal(new[] { "REQ-2", "REQ-1", "traced" }, new[] { link.InwardKey, link.OutwardKey, link.Comment });
+                Assert.IsType<FailedWithErrorMessages>(Cause(() => client.Create(new CreateIssueLink(trace, "REQ-99", from.Key, "traced")).Wait()));
 
                 var found = client.GetSearchResult(fields, "key = REQ-1", 1).Result.Issues.Single();
                 var links = (FieldComplexValue)found.Values.Single(v => v.Field.Id == "issuelinks");
                 var id = ((IDictionary<string, string>)links.Values.Single().Value)["id"];
                 client.DeleteIssueLink(id).Wait();
                 Assert.Empty(jira.Links);
+                Assert.IsType<FailedWithErrorMessages>(Cause(() => client.DeleteIssueLink(id).Wait()));
             }
         }
 

@@ -299,9 +299,10 @@ namespace dotNETApiForJiraLib.Atlassian
             {
                 if (reqHttp != null)
                 {
+                    reqHttp.CookieContainer = new CookieContainer();
                     foreach (var cdElt in _cookieData.Values)
                     {
-                        reqHttp.CookieContainer.Add(new System.Net.Cookie(cdElt.Key, cdElt.Value));
+                        reqHttp.CookieContainer.Add(url, new System.Net.Cookie(cdElt.Key, cdElt.Value));
                     }
                 }
             }

@@ -318,7 +318,7 @@ namespace dotNETApiForJiraLib.Jira
 
             return GetClient().Execute(Atlassian.Client.Method.POST, new Uri(_baseUrl, cPathIssueLink), strJson)
                 .ContinueWith(tPair => Atlassian.JsonStreamToXml.ConvertToXmlDocument(tPair.Result.Key, tPair.Result.Value))
-                .ContinueWith(tXDoc => { });
+                .ContinueWith(tXDoc => tXDoc.Wait());
         }
 
         /// <summary>
@@ -334,7 +334,7 @@ namespace dotNETApiForJiraLib.Jira
             string urlAndParameter = string.Format("{0}/{1}", cPathIssueLink, issueLinkId);
             return GetClient().Execute(Atlassian.Client.Method.DELETE, new Uri(_baseUrl, urlAndParameter))
                 .ContinueWith(tPair => Atlassian.JsonStreamToXml.ConvertToXmlDocument(tPair.Result.Key, tPair.Result.Value))
-                .ContinueWith(tXDoc => { });
+                .ContinueWith(tXDoc => tXDoc.Wait());
         }
 
         /// <summary>
@@ -371,7 +371,7 @@ namespace dotNETApiForJiraLib.Jira
             return Task.Factory.StartNew<string>(() => Transform.IssueTransformer.CreateIssue(issue))
                 .ContinueWith(tJson => GetClient().Execute(Atlassian.Client.Method.PUT, new Uri(_baseUrl, url), tJson.Result).Result)
                 .ContinueWith(tPair => Atlassian.JsonStreamToXml.ConvertToXmlDocument(tPair.Result.Key, tPair.Result.Value))
-                .ContinueWith(tXDoc => { });
+                .ContinueWith(tXDoc => tXDoc.Wait());
         }
 
         /// <summary>
@@ -402,7 +402,7 @@ namespace dotNETApiForJiraLib.Jira
             string urlAndParameter = string.Format(cPathIssueAttachmentFormat, issueKey);
             return GetClient().ExecuteUpload(Atlassian.Client.Method.POST, new Uri(_baseUrl, urlAndParameter), content, mimeType, fileName)
                 .ContinueWith(tPair => Atlassian.JsonStreamToXml.ConvertToXmlDocument(tPair.Result.Key, tPair.Result.Value))
-                .ContinueWith(tXDoc => { });
+                .ContinueWith(tXDoc => tXDoc.Wait());
         }
 
         /// <summary>
