@@ -20,11 +20,11 @@ namespace ReqPro2RequirementsUI.Model
 
 				return _field.DisplayName;
 			}
-			// Assignments are discarded; change the wrapped field through ReqProField instead.
+			// Assignments are discarded; change the wrapped field through JiraField instead.
 			set { }
 		}
 
-		public dotNETApiForJiraLib.Jira.Data.Field ReqProField
+		public dotNETApiForJiraLib.Jira.Data.Field JiraField
 		{
 			get { return _field; }
 			set { _field = value; }

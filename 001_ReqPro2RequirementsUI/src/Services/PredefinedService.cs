@@ -15,33 +15,33 @@ namespace ReqPro2RequirementsUI.Services
 
                 xmlDoc.AppendChild(xmlNode);
 
-                XmlNode xmlNodeComment = xmlDoc.CreateElement("reqpro2requirements");
-                xmlDoc.AppendChild(xmlNodeComment);
+                XmlNode xmlNodeRoot = xmlDoc.CreateElement("reqpro2requirements");
+                xmlDoc.AppendChild(xmlNodeRoot);
 
                 XmlNode xmlNode_jira_url = xmlDoc.CreateElement("jira_url");
                 xmlNode_jira_url.InnerText = file.jira_url;
-                xmlNodeComment.AppendChild(xmlNode_jira_url);
+                xmlNodeRoot.AppendChild(xmlNode_jira_url);
 
                 XmlNode xmlNode_jira_user = xmlDoc.CreateElement("jira_user");
                 xmlNode_jira_user.InnerText = file.jira_user;
-                xmlNodeComment.AppendChild(xmlNode_jira_user);
+                xmlNodeRoot.AppendChild(xmlNode_jira_user);
 
                 XmlNode xmlNode_jira_project = xmlDoc.CreateElement("jira_project");
                 xmlNode_jira_project.InnerText = file.jira_project;
-                xmlNodeComment.AppendChild(xmlNode_jira_project);
+                xmlNodeRoot.AppendChild(xmlNode_jira_project);
 
                 XmlNode xmlNode_reqpro_project = xmlDoc.CreateElement("reqpro_project");
                 xmlNode_reqpro_project.InnerText = file.reqpro_project;
-                xmlNodeComment.AppendChild(xmlNode_reqpro_project);
+                xmlNodeRoot.AppendChild(xmlNode_reqpro_project);
 
                 XmlNode xmlNode_reqpro_user = xmlDoc.CreateElement("reqpro_user");
                 xmlNode_reqpro_user.InnerText = file.reqpro_user;
-                xmlNodeComment.AppendChild(xmlNode_reqpro_user);
+                xmlNodeRoot.AppendChild(xmlNode_reqpro_user);
 
                 // requirement types
 
                 XmlNode xmlNode_reqtypes = xmlDoc.CreateElement("reqtypes");
-                xmlNodeComment.AppendChild(xmlNode_reqtypes);
+                xmlNodeRoot.AppendChild(xmlNode_reqtypes);
 
                 foreach (var reqtype in file.reqtypes)
                 {
@@ -60,7 +60,7 @@ namespace ReqPro2RequirementsUI.Services
                 // document types
 
                 XmlNode xmlNode_doctypes = xmlDoc.CreateElement("doctypes");
-                xmlNodeComment.AppendChild(xmlNode_doctypes);
+                xmlNodeRoot.AppendChild(xmlNode_doctypes);
 
                 foreach (var doctype in file.doctypes)
                 {
@@ -80,30 +80,30 @@ namespace ReqPro2RequirementsUI.Services
 
                 XmlNode xmlNode_link_type = xmlDoc.CreateElement("linktype");
                 xmlNode_link_type.InnerText = file.linktype;
-                xmlNodeComment.AppendChild(xmlNode_link_type);
+                xmlNodeRoot.AppendChild(xmlNode_link_type);
 
                 // link direction type
 
                 XmlNode xmlNode_link_direction_type = xmlDoc.CreateElement("child");
                 xmlNode_link_direction_type.InnerText = file.child;
-                xmlNodeComment.AppendChild(xmlNode_link_direction_type);
+                xmlNodeRoot.AppendChild(xmlNode_link_direction_type);
 
                 // tag field type
 
                 XmlNode xmlNode_tag_field_type = xmlDoc.CreateElement("tagfield");
                 xmlNode_tag_field_type.InnerText = file.tagfield;
-                xmlNodeComment.AppendChild(xmlNode_tag_field_type);
+                xmlNodeRoot.AppendChild(xmlNode_tag_field_type);
 
                 // tag in doc
 
                 XmlNode xmlNode_tag_in_doc = xmlDoc.CreateElement("doctag");
                 xmlNode_tag_in_doc.InnerText = file.doctag;
-                xmlNodeComment.AppendChild(xmlNode_tag_in_doc);
+                xmlNodeRoot.AppendChild(xmlNode_tag_in_doc);
 
                 // requirement attributes
 
                 XmlNode xmlNode_reqattributes = xmlDoc.CreateElement("reqattributes");
-                xmlNodeComment.AppendChild(xmlNode_reqattributes);
+                xmlNodeRoot.AppendChild(xmlNode_reqattributes);
 
                 foreach (var reqattribute in file.reqattributes)
                 {

@@ -47,9 +47,9 @@ namespace ReqPro2RequirementsUI.ViewModel
             set 
             { 
                 selectedField = value;
-                if(selectedField != null && selectedField.ReqProField != null)
+                if(selectedField != null && selectedField.JiraField != null)
                 {
-                    CurrentConf.SelectedField = selectedField.ReqProField;
+                    CurrentConf.SelectedField = selectedField.JiraField;
                 }
                 OnPropertyChanged("SelectedField");
             }
@@ -61,9 +61,9 @@ namespace ReqPro2RequirementsUI.ViewModel
             set 
             {
                 selectedDocument = value;
-                if (selectedDocument != null && selectedDocument.ReqProField != null)
+                if (selectedDocument != null && selectedDocument.JiraField != null)
                 {
-                    CurrentConf.SelectedDocument = selectedDocument.ReqProField;
+                    CurrentConf.SelectedDocument = selectedDocument.JiraField;
                 }
                 OnPropertyChanged("SelectedDocument"); 
             }
@@ -169,8 +169,8 @@ namespace ReqPro2RequirementsUI.ViewModel
         public bool CanNext()
         {
             return currentState == State.Input &&
-                SelectedField != null && SelectedField.ReqProField != null &&
-                SelectedDocument != null && SelectedDocument.ReqProField != null;
+                SelectedField != null && SelectedField.JiraField != null &&
+                SelectedDocument != null && SelectedDocument.JiraField != null;
         }
 
         public void Cancel()
@@ -180,12 +180,12 @@ namespace ReqPro2RequirementsUI.ViewModel
 
         public void Save()
         {
-            if (SelectedField != null && SelectedField.ReqProField != null)
+            if (SelectedField != null && SelectedField.JiraField != null)
             {
                 CurrentConf.PredefinedValues.tagfield = SelectedField.DisplayName;
             }
 
-            if (SelectedDocument != null && SelectedDocument.ReqProField != null)
+            if (SelectedDocument != null && SelectedDocument.JiraField != null)
             {
                 CurrentConf.PredefinedValues.doctag = SelectedDocument.DisplayName;
             }

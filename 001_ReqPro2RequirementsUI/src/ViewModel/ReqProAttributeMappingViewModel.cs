@@ -128,15 +128,15 @@ namespace ReqPro2RequirementsUI.ViewModel
 
                 foreach (var mapping in MList)
                 {
-                    if (mapping.SelectedField != null && mapping.SelectedField.ReqProField != null)
-                        reqAttrToFieldList.Add(new ReqAttrToField(mapping.Attr.Attr, mapping.SelectedField.ReqProField));
+                    if (mapping.SelectedField != null && mapping.SelectedField.JiraField != null)
+                        reqAttrToFieldList.Add(new ReqAttrToField(mapping.Attr.Attr, mapping.SelectedField.JiraField));
                 }
 
                 currentConfiguration.PredefinedValues.reqattributes = new List<Configuration.ReqAttrNameToFieldName>();
 
                 foreach (var mapping in MList)
                 {
-                    if (!String.IsNullOrWhiteSpace(mapping.Name) && mapping.SelectedField != null && mapping.SelectedField.ReqProField != null)
+                    if (!String.IsNullOrWhiteSpace(mapping.Name) && mapping.SelectedField != null && mapping.SelectedField.JiraField != null)
                     {
                         currentConfiguration.PredefinedValues.reqattributes.Add(new Configuration.ReqAttrNameToFieldName()
                         {

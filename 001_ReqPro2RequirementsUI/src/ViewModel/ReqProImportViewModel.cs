@@ -129,34 +129,34 @@ namespace ReqPro2RequirementsUI.ViewModel
 
         public ReqProImportViewModel(Configuration _Configuration)
         {
-            List<ReqType> _requirementsTypesFilter;
-            FieldsGlobal _fieldsGlobal;
+            List<ReqType> requirementsTypesFilter;
+            FieldsGlobal fieldsGlobal;
 
             CurrentState = State.Preparing;
             this.CurrentConfiguration = _Configuration;
 
-            _fieldsGlobal = _Configuration.GlobalFields;
-            _requirementsTypesFilter = _Configuration.ReqTypeList;
+            fieldsGlobal = _Configuration.GlobalFields;
+            requirementsTypesFilter = _Configuration.ReqTypeList;
             createMonitor = new ImportCreateIssueMonitor(ImportedIssue);
             createDocumentMonitor = new ImportCreateDocumentMonitor(ImportedDoc);
             linkMonitor = new ImportLinkIssueMonitor(ImportedLink);
             folderMonitor = new ImportFoldersMonitor(ImportedFolder);
 
-            _taskReadReqs = ReqProServices.ReqProServices.GetRequirements(_Configuration.App, _Configuration.OpenedProject, _requirementsTypesFilter);
+            _taskReadReqs = ReqProServices.ReqProServices.GetRequirements(_Configuration.App, _Configuration.OpenedProject, requirementsTypesFilter);
             _taskCreateImports = _taskReadReqs.ContinueWith(t =>
             {
-                List<ImportResult> liss = new List<ImportResult>();
+                List<ImportResult> issues = new List<ImportResult>();
                 foreach (var req in t.Result)
                 {
-                    liss.Add(new ImportResult(req));
+                    issues.Add(new ImportResult(req));
                 }
-                List<ImportDocResult> lidocs = new List<ImportDocResult>();
+                List<ImportDocResult> documents = new List<ImportDocResult>();
                 var docs = ReqProServices.ReqProServices.GetDocuments(_Configuration.App, _Configuration.OpenedProject, _Configuration.DocTypeList).Result;
                 foreach (var doc in docs)
                 {
-                    lidocs.Add(new ImportDocResult(doc));
+                    documents.Add(new ImportDocResult(doc));
                 }
-                return new ToImport { Issues = liss, Documents = lidocs };
+                return new ToImport { Issues = issues, Documents = documents };
             });
             _taskCreateIssues = _taskCreateImports.ContinueWith(t =>
             {
@@ -191,21 +191,21 @@ namespace ReqPro2RequirementsUI.ViewModel
             });
             _taskCreateFolders = _taskLinkIssues.ContinueWith(t =>
             {
-                var se = ReqProServices.ReqProServices.CreateFolders(
+                var folderExceptions = ReqProServices.ReqProServices.CreateFolders(
                        CurrentConfiguration.Client, CurrentConfiguration.SelectedProject,
                         CurrentConfiguration.App, CurrentConfiguration.OpenedProject,
                         CurrentConfiguration.GlobalFields, CurrentConfiguration.SelectedField,
                        CurrentConfiguration.SelectedDocument,
                        t.Result.Issues, folderMonitor).Result;
 
-                var toRet = t.Result;
-                toRet.FolderExceptions = se;
-                return toRet;
+                var toImport = t.Result;
+                toImport.FolderExceptions = folderExceptions;
+                return toImport;
             });
             _taskCreateReport = _taskCreateFolders.ContinueWith(t =>
             {
-                var se = t.Result;
-                return ReqProServices.ReqProServices.CreateReport(se.Issues, se.Documents, se.FolderExceptions, _fieldsGlobal).Result;
+                var toImport = t.Result;
+                return ReqProServices.ReqProServices.CreateReport(toImport.Issues, toImport.Documents, toImport.FolderExceptions, fieldsGlobal).Result;
             });
         }
 
@@ -556,9 +556,9 @@ namespace ReqPro2RequirementsUI.ViewModel
                     {
                         while (true)
                         {
-                            string _path;
-                            if (!_queueFolders.TryDequeue(out _path)) break;
-                            this.FolderImported = _path;
+                            string path;
+                            if (!_queueFolders.TryDequeue(out path)) break;
+                            this.FolderImported = path;
                         }
                     }
                 }

@@ -17,7 +17,7 @@ namespace ReqPro2RequirementsServices
 {
     partial class Service : ReqPro2RequirementsContracts.IServices
     {
-        #region ReqPRo obejtc operations
+        #region ReqPro object operations
         public Task<IEnumerable<ReqPro2RequirementsContracts.CatalogItem>> GetCatalogItem(ReqPro2RequirementsContracts.Application app)
         {
             return Task.Factory.StartNew<IEnumerable<ReqPro2RequirementsContracts.CatalogItem>>(() =>
@@ -80,11 +80,11 @@ namespace ReqPro2RequirementsServices
                 foreach (var item in reqTypes)
                 {
                     var attrs = ((ReqPro1_6.ReqType)item.Instance).Attrs;
-                    foreach (ReqPro1_6.Attr Attr in attrs)
+                    foreach (ReqPro1_6.Attr attr in attrs)
                     {
-                        if (Attr.Label != list.Where(r => r.Label == Attr.Label).Select(r => r.Label).FirstOrDefault())
+                        if (attr.Label != list.Where(r => r.Label == attr.Label).Select(r => r.Label).FirstOrDefault())
                         {
-                            list.Add(new Attr(Attr));
+                            list.Add(new Attr(attr));
                         }
                     }
                 }
@@ -503,10 +503,10 @@ namespace ReqPro2RequirementsServices
                     {
                         url += string.Format("/{0}", folder.Id);
                     }
-                    var psarams = string.Format("{0}?name={1}&description={2}", url, HttpUtility.UrlEncode(name), HttpUtility.UrlEncode(description));
+                    var urlAndParameter = string.Format("{0}?name={1}&description={2}", url, HttpUtility.UrlEncode(name), HttpUtility.UrlEncode(description));
                     try
                     {
-                        result = client.GenericForString(Client.Method.POST, psarams).Result;
+                        result = client.GenericForString(Client.Method.POST, urlAndParameter).Result;
                         break;
                     }
                     catch
