@@ -22,7 +22,7 @@ namespace ReqPro2RequirementsUI.Model
         private string reqProProjectName;
         private string userNameReqPro;
         private string passwordReqPro;
-        private dynamic openedProject;
+        private ReqPro2RequirementsContracts.Project openedProject;
 
         [Serializable]
         public class Predefined
@@ -104,15 +104,12 @@ namespace ReqPro2RequirementsUI.Model
             {
                 if (app == null)
                 {
-                    if (app == null)
+                    try
                     {
-                        try
-                        {                        
-                            ReqPro1_7.Application reqPro17 = (ReqPro1_7.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("A9307E52-1C52-44D4-9FEF-8494A403FF46")));
-                            app = new Application(Application.Version.ReqPro_1_7, reqPro17);
-                        }
-                        catch { }
+                        ReqPro1_7.Application reqPro17 = (ReqPro1_7.Application)Activator.CreateInstance(Marshal.GetTypeFromCLSID(new Guid("A9307E52-1C52-44D4-9FEF-8494A403FF46")));
+                        app = new Application(Application.Version.ReqPro_1_7, reqPro17);
                     }
+                    catch { }
 
                     if (app == null)
                     {

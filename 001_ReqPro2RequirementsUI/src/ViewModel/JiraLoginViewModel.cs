@@ -247,7 +247,6 @@ namespace ReqPro2RequirementsUI.ViewModel
                 {
                     if (_taskLogin.Wait(0))
                     {
-                        ServerInfo info = _taskLogin.Result;
                         this.Success = "Valid Jira connection";
                         CurrentState = State.Connected;
                         CurrentConf.JiraConnectValid = true;

@@ -111,8 +111,7 @@ namespace ReqPro2RequirementsUI.ViewModel
         private void CheckProject()
         {
             CurrentState = State.Connecting;
-            Configuration temp = this.CurrentConfiguration;
-            _taskTreeGet = this.CurrentConfiguration.Client.GenericForString(dotNETApiForJiraLib.Jira.Client.Method.GET, String.Format("rest/com.easesolutions.jira.plugins.requirements/1.0/tree/{0}", temp.SelectedProject.Key));
+            _taskTreeGet = this.CurrentConfiguration.Client.GenericForString(dotNETApiForJiraLib.Jira.Client.Method.GET, String.Format("rest/com.easesolutions.jira.plugins.requirements/1.0/tree/{0}", this.CurrentConfiguration.SelectedProject.Key));
         }
 
         public void Pulse()

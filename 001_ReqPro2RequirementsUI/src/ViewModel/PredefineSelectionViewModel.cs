@@ -226,8 +226,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                 {
                     if (_taskLoadFile.Wait(0))
                     {
-                        var predefValue = _taskLoadFile.Result;
-                        CurrentConf.PredefinedValues = predefValue;
+                        CurrentConf.PredefinedValues = _taskLoadFile.Result;
                         FileLoaded = true;
                         CurrentState = State.Input;
                         Success = "File loaded";

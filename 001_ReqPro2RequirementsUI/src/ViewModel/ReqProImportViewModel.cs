@@ -566,9 +566,7 @@ namespace ReqPro2RequirementsUI.ViewModel
                 {
                     if (_taskCreateReport.Wait(0))
                     {
-                        var toret = _taskCreateReport.Result;
-
-                        CurrentConfiguration.ErrorList = toret;
+                        CurrentConfiguration.ErrorList = _taskCreateReport.Result;
                         CurrentState = State.Finished;
                         _taskCreateReport = null;
                     }

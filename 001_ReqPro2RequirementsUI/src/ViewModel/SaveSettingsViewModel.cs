@@ -98,8 +98,7 @@ namespace ReqPro2RequirementsUI.ViewModel
             Information = string.Empty;
             CurrentState = State.Saving;
 
-            var kl = CurrentConf.PredefinedValues;
-            _taskSaving = PredefinedService.Write(FileName, kl);
+            _taskSaving = PredefinedService.Write(FileName, CurrentConf.PredefinedValues);
         }
 
         private bool CanBrowse(object obj)
@@ -155,8 +154,6 @@ namespace ReqPro2RequirementsUI.ViewModel
                 {
                     if (_taskSaving.Wait(0))
                     {
-                        var saved = _taskSaving.Result;
-
                         Success = "Settings saved";
                         CurrentState = State.Input;
                         _taskSaving = null;

@@ -37,7 +37,7 @@ namespace ReqPro2RequirementsServices
         {
             return Task.Factory.StartNew<ReqPro2RequirementsContracts.Project>(() =>
             {
-                ReqPro1_7._Application myApp = (ReqPro1_7._Application)(ReqPro1_7.Application)app.Instance;
+                ReqPro1_7._Application myApp = (ReqPro1_7.Application)app.Instance;
                 return new Project(myApp.OpenProject(catalog.FullPath, enumOpenProjectOptions.eOpenProjOpt_RQSFile, userName, password, enumProjectFlags.eProjFlag_Normal, enumRelatedProjectOptions.eRelatedProjOption_ConnectAsSpecified));
             });
         }
@@ -275,7 +275,7 @@ namespace ReqPro2RequirementsServices
                         }
 
                         var createProps = new CreateIssue();
-                        createProps.Add(fields.FindField("project").CreateValue(project.Key), CreateIssue.WrapMode.Wrap); ;
+                        createProps.Add(fields.FindField("project").CreateValue(project.Key), CreateIssue.WrapMode.Wrap);
                         createProps.Add(fields.FindField("issuetype").CreateValue(issueType.Name), CreateIssue.WrapMode.WrapArray);
                         createProps.Add(fields.FindField("summary").CreateValue(summary));
                         createProps.Add(fields.FindField("description").CreateValue(description));

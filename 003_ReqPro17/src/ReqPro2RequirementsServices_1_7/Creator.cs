@@ -11,8 +11,7 @@ namespace ReqPro2RequirementsServices_1_7
         /// </summary>
         public static IServices Create()
         {
-            ReqPro2RequirementsServices.Service svc = new ReqPro2RequirementsServices.Service();
-            return svc;
+            return new ReqPro2RequirementsServices.Service();
         }
     }
 }
